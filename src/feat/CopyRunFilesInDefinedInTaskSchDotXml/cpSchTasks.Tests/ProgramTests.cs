@@ -59,12 +59,14 @@ namespace CopySchTasksRunFiles.Tests
         public void CopiesListedFilesAndWarnsAboutMissingOne()
         {
             string missing_file = Path.Combine(temp_dir, "missing.bat");
-            string listing_file = Listing(Source("a.bat"), missing_file, Source("b.cmd"));
+            string listing_file = Listing(Source("a.bat"), missing_file, Source("b.cmd"), "\"" + Source("c d.exe") + "\" /quiet", Source("e.bat") + " /now");
             string dest_dir = Dest();
 
             Assert.Equal(1, Run(listing_file, dest_dir));
             Assert.Equal("contents of a.bat", File.ReadAllText(Path.Combine(dest_dir, "a.bat")));
             Assert.Equal("contents of b.cmd", File.ReadAllText(Path.Combine(dest_dir, "b.cmd")));
+            Assert.True(File.Exists(Path.Combine(dest_dir, "c d.exe")));
+            Assert.True(File.Exists(Path.Combine(dest_dir, "e.bat")));
             Assert.Contains("WARNING:  File '" + missing_file + "' does not exist", out_writer.ToString());
         }
 

@@ -33,8 +33,16 @@ namespace CopySchTasksRunFiles
                                 Match re_matches = Regex.Match(sTextLine, re_pattern);
                                 if (re_matches.Success)
                                 {
-                                    //parse out the path to the file
+                                    //parse out the path to the file, without its quotes or the arguments after it
                                     string source_file = re_matches.Groups[1].Value.Trim();
+                                    if (source_file.StartsWith("\""))
+                                    {
+                                        source_file = source_file.Split('"')[1];
+                                    }
+                                    else if (!File.Exists(source_file))
+                                    {
+                                        source_file = source_file.Split()[0];
+                                    }
                                     string dest_file = Path.Combine(dest_dir, Path.GetFileName(source_file));
                                     if (File.Exists(source_file))
                                     {
