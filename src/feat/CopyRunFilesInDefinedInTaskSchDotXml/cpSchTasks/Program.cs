@@ -33,7 +33,7 @@ namespace CopySchTasksRunFiles
                                 Match re_matches = Regex.Match(sTextLine, re_pattern);
                                 if (re_matches.Success)
                                 {
-                                    //parse out the path to the file, without its quotes or the arguments after it
+                                    //parse out the path to the file
                                     string source_file = re_matches.Groups[1].Value.Trim();
                                     if (source_file.StartsWith("\""))
                                     {
